@@ -325,6 +325,22 @@ namespace RFID
         /// <returns>true if all is well, false upon failure</returns>
         internal bool CheckCrc(byte[] crcdata, byte messageCrc)
         {
+            byte crc = CalculateCrc(crcdata);
+
+            if (crc == messageCrc)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Method to calculate the CRC of a message, the same for replies and commands
+        /// </summary>
+        /// <param name="crcdata">whole message; its last two bytes are left out</param>
+        /// <returns>the CRC</returns>
+        internal static byte CalculateCrc(byte[] crcdata)
+        {
             byte crc = 0;
 
             // The last two bytes, checksum and end marker, are left out of the calculation.
@@ -351,11 +367,7 @@ namespace RFID
                 }
             }
 
-            if (crc == messageCrc)
-            {
-                return true;
-            }
-            return false;
+            return crc;
         }
     }
 }

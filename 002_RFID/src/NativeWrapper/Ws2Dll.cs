@@ -27,6 +27,11 @@ namespace NativeWrapper
         public const uint SOCK_STREAM = 1;
         public const uint BTHPROTO_RFCOMM = 3;
 
+        /// <summary>
+        /// The error with which WSALookupServiceNext ends a lookup that has no more results.
+        /// </summary>
+        public const int WSA_E_NO_MORE = 10110;
+
         #endregion
 
 
