@@ -183,10 +183,9 @@ namespace GuiTestApi
 		private void ID_BUTTON_OK_Click(object sender, System.EventArgs e)
 		{
 			if (ID_BUTTON_OK.Text.Equals("Save")) { // if the Ok button text is set to 'Save', when it is clicked will save the values in the RFID module;
-				// The tag timeout is stored in seconds, so minutes are multiplied by 60; 5 minutes
-				// becomes 300. It is written even when no reader is connected or the single-ID
-				// value is later rejected.
-				_rfidModule.RFIDModuleTimeout = Convert.ToInt32(ID_TEXTBOX_READTAG_TIMEOUT.Text) * 60; // Sets the tag read timeout;
+				// The tag timeout is given in minutes; RFIDModuleTimeout stores it in seconds. It is
+				// written even when no reader is connected or the single-ID value is later rejected.
+				_rfidModule.RFIDModuleTimeout = Convert.ToInt32(ID_TEXTBOX_READTAG_TIMEOUT.Text); // Sets the tag read timeout;
 
 				// The single-ID timeout is only sent when a reader is connected, because it also
 				// goes to the reader through SetTimeout.
