@@ -1070,6 +1070,7 @@ namespace RFID
                 // Due time 0 and period 1000 make the first tick at once and one tick per second
                 // after that.
                 timeoutTimer = new System.Threading.Timer(new TimerCallback(TimeoutTimerCallback), null, 0, 1000);
+                timeoutStarted = true;
                 // The counter is cleared after the timer is made, so a first tick that runs early
                 // may be lost.
                 timerCounter = 0;

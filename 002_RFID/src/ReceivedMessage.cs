@@ -273,7 +273,7 @@ namespace RFID
                     #endregion
                 }
                 // Data length is total minus 7; a 10-byte reply gives 3 data bytes copied from
-                // index 4, which starts at the command code.
+                // index 5, right after the command code.
                 int lengthOfArgument = data.Length - 3;
                 int lengthOfData = lengthOfArgument - 4;
 
@@ -285,7 +285,7 @@ namespace RFID
                     messageData = new byte[lengthOfData];
                     for (int i = 0; i < lengthOfData; i++)
                     {
-                        messageData[i] = data[i + 4];
+                        messageData[i] = data[i + 5];
                     }
                 }
                 else
