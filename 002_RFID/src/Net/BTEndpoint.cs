@@ -45,24 +45,28 @@ namespace RFID.Net
 		public override SocketAddress Serialize()
 		{
 			SocketAddress socketAddress = new SocketAddress(Client.Bluetooth, SockAddrBthSize);
-			byte[] address = _address.ToByteArray();
-			for (int i = 0; i < address.Length; i++)
-				socketAddress[AddressOffset + i] = address[i];
-			byte[] service = _service.ToByteArray();
-			for (int i = 0; i < service.Length; i++)
-				socketAddress[ServiceOffset + i] = service[i];
+			Write(socketAddress, AddressOffset, _address.ToByteArray());
+			Write(socketAddress, ServiceOffset, _service.ToByteArray());
 			return socketAddress;
 		}
 
 		public override EndPoint Create(SocketAddress socketAddress)
 		{
-			byte[] address = new byte[8];
-			for (int i = 0; i < address.Length; i++)
-				address[i] = socketAddress[AddressOffset + i];
-			byte[] service = new byte[16];
-			for (int i = 0; i < service.Length; i++)
-				service[i] = socketAddress[ServiceOffset + i];
-			return new BTEndpoint(new BTAddress(address), new Guid(service));
+			return new BTEndpoint(new BTAddress(Read(socketAddress, AddressOffset, 8)), new Guid(Read(socketAddress, ServiceOffset, 16)));
+		}
+
+		private static void Write(SocketAddress socketAddress, int offset, byte[] data)
+		{
+			for (int i = 0; i < data.Length; i++)
+				socketAddress[offset + i] = data[i];
+		}
+
+		private static byte[] Read(SocketAddress socketAddress, int offset, int count)
+		{
+			byte[] data = new byte[count];
+			for (int i = 0; i < count; i++)
+				data[i] = socketAddress[offset + i];
+			return data;
 		}
 	}
 }
