@@ -16,9 +16,37 @@ namespace RFID.Tests
             return form.Controls[name].Text;
         }
 
+        /// <summary>
+        /// Closes the first open form with this caption, such as a message box, once it is shown.
+        /// </summary>
+        private static void CloseWhenShown(string caption)
+        {
+            new Thread(delegate()
+            {
+                for (int tries = 0; tries < 200; tries++)
+                {
+                    Thread.Sleep(100);
+                    foreach (Form form in Application.OpenForms)
+                        if (form.Text == caption)
+                        {
+                            form.Invoke(new MethodInvoker(form.Close));
+                            return;
+                        }
+                }
+            }).Start();
+        }
+
         [Fact]
         public void SettingsShowsTheValuesAndSavesTheTimeouts()
         {
+            // Without a module the dialog warns, then opens empty, and OK only closes it.
+            CloseWhenShown("Error");
+            Settings without = new Settings(null);
+            without.Show();
+            without.Controls["ID_TEXTBOX_READTAG_TIMEOUT"].Text = "5";
+            ((Button)without.Controls["ID_BUTTON_OK"]).PerformClick();
+            Assert.True(without.IsDisposed);
+
             RFIDModule module = new RFIDModule();
             using (ReaderLink link = ReaderLink.Open(module))
             {

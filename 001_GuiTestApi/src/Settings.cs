@@ -120,7 +120,6 @@ namespace GuiTestApi
 			this.ID_TEXTBOX_APIVER.ReadOnly = true;
 			this.ID_TEXTBOX_APIVER.Size = new System.Drawing.Size(85, 21);
 			this.ID_TEXTBOX_APIVER.TabIndex = 10;
-			this.ID_TEXTBOX_APIVER.TextChanged += new System.EventHandler(this.TextBox_TextChanged);
 			// 
 			// Settings
 			// 
@@ -154,8 +153,8 @@ namespace GuiTestApi
 			//
 			InitializeComponent();
 
-			// With a null module the form still opens, and the handlers below then use _rfidModule
-			// unchecked.
+			// With a null module the form still opens, but Settings_Load leaves it empty and OK
+			// only closes it.
 			if (rfidmodule != null)
 				_rfidModule = rfidmodule;
 			else
@@ -175,8 +174,8 @@ namespace GuiTestApi
 
 		// this Method will change the text property of the Ok button from 'OK', to 'Save'.
 		private void TextBox_TextChanged(object sender, System.EventArgs e) {
-			// Only the read-only API version box has this handler, so the button turns to Save
-			// once Settings_Load fills it; edits to the timeout boxes alone do not change it.
+			// Settings_Load gives this handler to the timeout boxes once it has filled them, so
+			// only the user's edits turn the button to Save.
 			ID_BUTTON_OK.Text = "Save";
 		}
 
@@ -190,13 +189,13 @@ namespace GuiTestApi
 				// The single-ID timeout is only sent when a reader is connected, because it also
 				// goes to the reader through SetTimeout.
 				if (_rfidModule.Connected) {
-					if (Convert.ToInt32(ID_TEXTBOX_SINGLEID_TIMEOUT.Text) <= 25) {
+					if (Convert.ToInt32(ID_TEXTBOX_SINGLEID_TIMEOUT.Text) > 0 && Convert.ToInt32(ID_TEXTBOX_SINGLEID_TIMEOUT.Text) <= 25) {
 						// The single-ID timeout is stored in tenths of a second; 25 seconds
 						// becomes 250, so 25 is the largest value accepted.
 						_rfidModule.RFIDModuleSingleIDReadTimeout = Convert.ToInt32(ID_TEXTBOX_SINGLEID_TIMEOUT.Text) * 10;
 						_rfidModule.SetTimeout(Convert.ToInt32(ID_TEXTBOX_SINGLEID_TIMEOUT.Text) * 10);// Sets the Single Id read timeout for the RFID reader module;
 					} else {
-						MessageBox.Show("Single ID timeout cannot be more the 25 seconds",
+						MessageBox.Show("Single ID timeout must be from 1 to 25 seconds",
 							"Input Error",
 							MessageBoxButtons.OK,
 							MessageBoxIcon.Warning,
@@ -227,12 +226,17 @@ namespace GuiTestApi
 		/// Integer division drops remainders: a stored 90 seconds shows as 1 minute.
 		/// </summary>
 		private void Settings_Load(object sender, System.EventArgs e) {
+			if (_rfidModule == null)
+				return;
 			ID_TEXTBOX_APIVER.Text = _rfidModule.APIVersion; // the Reader APIVersion;
 
 			// converts the stored timeout to minutes;
 			ID_TEXTBOX_READTAG_TIMEOUT.Text = Convert.ToString(_rfidModule.RFIDModuleTimeout / 60);
 			// converts the stored timeout to seconds;
 			ID_TEXTBOX_SINGLEID_TIMEOUT.Text = Convert.ToString(_rfidModule.RFIDModuleSingleIDReadTimeout / 10);
+
+			ID_TEXTBOX_SINGLEID_TIMEOUT.TextChanged += new System.EventHandler(this.TextBox_TextChanged);
+			ID_TEXTBOX_READTAG_TIMEOUT.TextChanged += new System.EventHandler(this.TextBox_TextChanged);
 		}
 	} //class
 } //namespace
