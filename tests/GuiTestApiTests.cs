@@ -60,7 +60,8 @@ namespace RFID.Tests
                 settings.Controls["ID_TEXTBOX_READTAG_TIMEOUT"].Text = "5";
                 settings.Controls["ID_TEXTBOX_SINGLEID_TIMEOUT"].Text = "20";
                 ((Button)settings.Controls["ID_BUTTON_OK"]).PerformClick();
-                Assert.Equal(300, module.RFIDModuleTimeout);
+                Assert.Equal(5, module.RFIDModuleTimeout);
+                Assert.Equal(300, ReaderLink.Field(module, "rfidModuleTimeout"));
                 Assert.Equal(200, module.RFIDModuleSingleIDReadTimeout);
                 Assert.Equal(new byte[] { 0x02, 0xFF, 0x03, 0x28, 0x34, 0xC8, 0x17, 0x03 }, link.ReadFrame());
 

@@ -122,6 +122,13 @@ namespace RFID.Tests
 
                 module.Exit();
                 Assert.False(((PowerManagement.PowerManager)ReaderLink.Field(module, "powerManager")).NotificationsEnabled);
+
+                // Once the link is open again, the read timeout starts again.
+                using (ReaderLink again = ReaderLink.Open(module))
+                {
+                    module.StartReadTimeOut();
+                    Assert.True(timedOut.WaitOne(ReaderLink.Wait));
+                }
             }
         }
 
@@ -142,6 +149,16 @@ namespace RFID.Tests
                 module.SendAliveMessages();
                 Assert.Equal(GetSerialNumberFrame, link.ReadFrame());
                 Assert.Equal(GetSerialNumberFrame, link.ReadFrame());
+                Assert.True(disconnected.WaitOne(ReaderLink.Wait));
+
+                // On a broken link the probe cannot be sent, and that counts as no reply too.
+                disconnected.Reset();
+                ManualResetEvent broken = new ManualResetEvent(false);
+                module.ModuleReceiveThreadExceptionOccurredEvent += delegate { broken.Set(); };
+                module.BeginReceiving();
+                link.Reset();
+                Assert.True(broken.WaitOne(ReaderLink.Wait));
+                module.SendAliveMessages();
                 Assert.True(disconnected.WaitOne(ReaderLink.Wait));
             }
         }

@@ -223,15 +223,15 @@ namespace GuiTestApi
 		}
 
 		/// <summary>
-		/// Integer division drops remainders: a stored 90 seconds shows as 1 minute.
+		/// Integer division drops remainders: a stored 254 tenths of a second shows as 25 seconds.
 		/// </summary>
 		private void Settings_Load(object sender, System.EventArgs e) {
 			if (_rfidModule == null)
 				return;
 			ID_TEXTBOX_APIVER.Text = _rfidModule.APIVersion; // the Reader APIVersion;
 
-			// converts the stored timeout to minutes;
-			ID_TEXTBOX_READTAG_TIMEOUT.Text = Convert.ToString(_rfidModule.RFIDModuleTimeout / 60);
+			// the tag read timeout, in minutes;
+			ID_TEXTBOX_READTAG_TIMEOUT.Text = Convert.ToString(_rfidModule.RFIDModuleTimeout);
 			// converts the stored timeout to seconds;
 			ID_TEXTBOX_SINGLEID_TIMEOUT.Text = Convert.ToString(_rfidModule.RFIDModuleSingleIDReadTimeout / 10);
 

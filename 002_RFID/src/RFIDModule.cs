@@ -164,19 +164,20 @@ namespace RFID
         /// <summary>
         /// This property sets a global timeout value after wich to read only 1 ID but also after that
         /// this time will have passed with no tag detects a call to GetTimeOut() will be done as
-        /// keep alive message. You can set this value between 1 and 255 ,i.e.
-        /// if you set this value to e.g 100 , after 100 seconds no tags are detected a call to
+        /// keep alive message. You can set this value between 1 and 255 minutes ,i.e.
+        /// if you set this value to e.g 10 , after 10 minutes no tags are detected a call to
         /// GetTimeOut will be done .This call will also end the detection mode of the module.
         /// </summary>
         public int RFIDModuleTimeout
         {
+            // The stored seconds are given back in minutes, the unit the setter takes.
             get
             {
-                return rfidModuleTimeout;
+                return rfidModuleTimeout / 60;
             }
             // The value is taken as minutes and stored as seconds: 10 stores 600, the ticks
             // TimeoutTimerCallback must count at one tick per second.
-            set // value can be between 1 and 255 (in seconds)
+            set // value can be between 1 and 255 (in minutes)
             {
                 
                     // No range check is done here; the 1 to 255 limit rests on the caller.
@@ -698,8 +699,8 @@ namespace RFID
 
             try
             {
-                // A send failure here, when raised from the keep-alive timer, surfaces on the
-                // timer thread, not in the caller.
+                // A send failure here, when raised from the keep-alive timer, is caught and logged
+                // there.
                 btClient.BeginSend(send);
             }
             catch (InvalidOperationException ex)
@@ -939,9 +940,10 @@ namespace RFID
                     }
                     else
                     {
-                        // A null list raises no ModuleOpenedEvent, so callers waiting on that
-                        // event get no answer.
+                        // Discover returns null when the search itself failed; callers waiting on
+                        // ModuleOpenedEvent are told so.
                         Log.Write("No device was found while searching for bt devices",Log.LogType.Debug);
+                        OnModuleOpened(new ModuleOpenEventArgs(false, "Bluetooth search failed"));
                     }
                 }
             }
@@ -1089,7 +1091,7 @@ namespace RFID
         public void PreventDeviceSleep()
         {
             // The first reset comes 30 seconds after the call, then every 30 seconds.
-            System.Threading.Timer t = new System.Threading.Timer(new TimerCallback(PreventDeviceSleepCallback), null, 30000, 30000);
+            preventSleepTimer = new System.Threading.Timer(new TimerCallback(PreventDeviceSleepCallback), null, 30000, 30000);
             Log.Write("Calling PreventDeviceSleep()",Log.LogType.Debug);
         }
 
@@ -1279,9 +1281,10 @@ namespace RFID
         /// </summary>
         private void StopTimeout()
         {
-            // The counter is cleared so a later start counts from zero again.
+            // The counter and the flag are cleared so a later start counts from zero again.
             timerCounter = 0;
             timeoutTimer.Dispose();
+            timeoutStarted = false;
         }
 
         /// <summary>
@@ -1344,7 +1347,16 @@ namespace RFID
         {
             // The probe is sent before the check, so a reply counts at the next tick, 5 seconds
             // later.
-            GetSerialNumber();
+            try
+            {
+                GetSerialNumber();
+            }
+            catch (Exception ee)
+            {
+                // A probe that cannot be sent on a broken link counts as one without a reply, since
+                // this runs on a timer thread with no caller to throw to.
+                Log.Write("An exception occurred in CheckConnectionState(), exception details: " + ee.Message, Log.LogType.Exception);
+            }
             // Any data received counts as a reply, not only the serial number answer.
             if (!dataReceived)
             {
@@ -1561,6 +1573,11 @@ namespace RFID
          * powermanagement sets device into sleep mode
          */
         private System.Threading.Timer timeoutTimer;
+
+        /// <summary>
+        /// Kept here so the idle timer resets of PreventDeviceSleep go on after a garbage collection.
+        /// </summary>
+        private System.Threading.Timer preventSleepTimer;
 
         private System.Threading.Thread openThread;
         /*
