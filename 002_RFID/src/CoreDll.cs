@@ -48,7 +48,7 @@ namespace RFID
         public static extern uint SetDevicePower(string device, uint dwDeviceFlags, uint deviceState);
 
         [DllImport("coredll.dll", SetLastError = true)]
-        public static extern uint GetDevicePower(string device, uint dwDeviceFlags, uint deviceState);
+        public static extern uint GetDevicePower(string device, uint dwDeviceFlags, out uint deviceState);
 
         [DllImport("coredll.dll", SetLastError = true)]
         public static extern uint DevicePowerNotify(string device, uint deviceState, uint flags);

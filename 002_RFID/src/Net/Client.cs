@@ -168,13 +168,12 @@ namespace RFID.Net
 				IntPtr pwsaData = hWSAData.AddrOfPinnedObject();
 
 				err = WS2Dll.WSAStartup(wVersionRequested, pwsaData);
+				hWSAData.Free();
 				if (err != 0)
 				{
 					int lasterror = Helper.GetLastError();
 					throw new RFIDException("Ane exception occurred while calling WSAStartup, error code: " + lasterror);
 				}
-
-				hWSAData.Free();
 
 				IntPtr hLookup = IntPtr.Zero;
 
@@ -192,6 +191,7 @@ namespace RFID.Net
 				{
 					int lasterror = Helper.GetLastError();
 					Log.Write("An error occurred while calling WSALookupServiceBegin() (native call), Win32 error code: " + lasterror, Log.LogType.Error);
+					WS2Dll.WSACleanup();
 					throw new RFIDException("An exception occurred while calling WSALookupServiceBegin, error code: " + lasterror);
 				}
 
@@ -269,7 +269,8 @@ namespace RFID.Net
 
 		/// <summary>
 		/// Returns 0 on success, -1 on a socket error, -2 if the socket was disposed and -3 on any
-		/// other error. A new socket is made only after Dispose or before the first connect.
+		/// other error. A new socket is made after Dispose, before the first connect and in place of
+		/// one that has been connected.
 		/// </summary>
 		public int Connect(BTEndpoint endpoint)
 		{
@@ -288,6 +289,13 @@ namespace RFID.Net
 					LingerOption lo = new LingerOption(false, 0);
 					clientsocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, lo);
 					clientsocket.Shutdown(SocketShutdown.Both);
+				}
+				// A socket that has been connected cannot connect again, even after its link
+				// dropped, so it is closed and the connect starts over with a new one.
+				if (stream_copy != null)
+				{
+					Dispose(true);
+					return Connect(endpoint);
 				}
 				Log.Write("Calling socket.connect()", Log.LogType.Debug);
 				
@@ -391,12 +399,12 @@ namespace RFID.Net
 			catch (ArgumentNullException ex)
 			{
 				Log.Write("An ArgumentNullException occurred while calling BeginSend(), exception details: " + ex.Message, Log.LogType.Exception);
-				throw new ArgumentNullException(ex.Message);
+				throw new ArgumentNullException(ex.Message, ex);
 			}
 			catch (ArgumentOutOfRangeException ex)
 			{
 				Log.Write("An ArgumentOutOfRangeException occurred while calling BeginSend(), exception details: " + ex.Message, Log.LogType.Exception);
-				throw new ArgumentOutOfRangeException(ex.Message);
+				throw new ArgumentOutOfRangeException(ex.Message, ex);
 			}
 			catch (System.IO.IOException ex)
 			{
@@ -406,7 +414,7 @@ namespace RFID.Net
 			catch (ObjectDisposedException ex)
 			{
 				Log.Write("An ObjectDisposedException occurred while calling BeginSend(), exception details: " + ex.Message, Log.LogType.Exception);
-				throw new ObjectDisposedException(ex.Message);
+				throw new ObjectDisposedException(ex.Message, ex);
 			}
 			catch (InvalidOperationException ex)
 			{
@@ -579,7 +587,7 @@ namespace RFID.Net
 			catch (Exception e)
 			{
 				lasterror = Helper.GetLastError();
-				if (e.Message.CompareTo("ThreadAbortException") == 0)
+				if (!(e is ThreadAbortException))
 				{
 					Log.Write("An unknown exception occurred, exception details: " + e.Message, Log.LogType.Exception);
 				}
@@ -632,9 +640,10 @@ namespace RFID.Net
 					if (id != null)
 					{
 						// Disposing the stream also closes the socket, because the stream owns it.
-						// The socket is then closed again and the reference is cleared so that
+						// The socket is then closed again and both references are cleared so that
 						// Connect will make a new socket.
 						id.Dispose();
+						stream_copy = null;
 						ClientSocket.Close();
 						ClientSocket = null; 
 					}

@@ -438,10 +438,11 @@ namespace RFID.PowerManagement
 			{ 
 				if (value)
 				{
-					// Asks for the backlight device at full power (D0); setting true again
-					// replaces the stored handle without releasing the earlier one.
-					backlightPowerRequirement = CoreDll.SetPowerRequirement("BKL1:", 
-						CEDevicePowerState.D0, 1, null, 0);
+					// Asks for the backlight device at full power (D0); setting true again keeps
+					// the requirement already held.
+					if (backlightPowerRequirement == IntPtr.Zero)
+						backlightPowerRequirement = CoreDll.SetPowerRequirement("BKL1:", 
+							CEDevicePowerState.D0, 1, null, 0);
 				}
 				else
 				{
