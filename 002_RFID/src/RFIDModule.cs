@@ -1304,12 +1304,12 @@ namespace RFID
             // With the default 600 the event fires after 600 ticks, ten minutes with no tag.
             if (timerCounter >= rfidModuleTimeout)
             {
-                // The timer is disposed first so no more ticks arrive after the event.
+                // The timer is stopped first so no more ticks arrive after the event, and a handler
+                // can start the read timeout again.
                 StopTimeout();
                 // The timeout is reported through the power state event; there is no separate
                 // timeout event.
                 OnModulePowerStateChanged();
-                timeoutStarted = false;
             }
         }
 
