@@ -2,10 +2,6 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using System;
-using System.ComponentModel;
-using System.Drawing;
-using System.Windows.Forms;
 using RFID;
 
 namespace GuiTestApi
