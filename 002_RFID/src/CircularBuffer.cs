@@ -89,9 +89,6 @@ namespace RFID
         public bool ReadMessage( ref byte[] buffer, ref int buffersize)
         {
 
-            // Copy buffer
-            byte[] temp = buffer;
-
             // Clear flags
             startindex = 0;
             end = false;
@@ -122,7 +119,7 @@ namespace RFID
                     if (start)
                     {
                         // Copy over array
-                        temp[i - startindex] = cBuffer[i];
+                        buffer[i - startindex] = cBuffer[i];
 
                         // if End byte detectected we may have postcomble
                         if (cBuffer[i] == ETX)
@@ -185,7 +182,7 @@ namespace RFID
                 else 
                 {
                     // Never found full stx, inc etx.
-                    if (i == temp.Length && tail >= i)
+                    if (i == buffer.Length && tail >= i)
                     {
                         // Flush entire buffer.
                         this.Clear();

@@ -386,7 +386,7 @@ namespace RFID
             byte[] send;
             // Any value other than Auto or SlaveContinuous falls to the last branch and is written
             // as SlaveRequest.
-            if ((int)mode == (int)OperationModes.Auto)
+            if (mode == OperationModes.Auto)
             {
                 send = agrident_module.SetConfig(ModuleConstants.Registers.RegisterOperationMode, 0);
             }
@@ -814,7 +814,7 @@ namespace RFID
                     Device tmpDevice = new Device(tmpAddress, deviceName);
 
                     //create endpoint for socket
-                    BTEndpoint rfid = new BTEndpoint((BTAddress)tmpDevice.Address, SerialServiceGuid);
+                    BTEndpoint rfid = new BTEndpoint(tmpDevice.Address, SerialServiceGuid);
 
                     int retval = btClient.Connect(rfid);
                    
@@ -896,7 +896,7 @@ namespace RFID
                                 // are tried; all others are skipped.
                                 if (device.DeviceName.Equals(btEndpointDevice))
                                 {
-                                    BTEndpoint rfid = new BTEndpoint((BTAddress)device.Address, SerialServiceGuid);
+                                    BTEndpoint rfid = new BTEndpoint(device.Address, SerialServiceGuid);
 
                                     int retval = btClient.Connect(rfid);
                                    
@@ -1414,13 +1414,10 @@ namespace RFID
                 // fails below.
                 dataReceived = true;
                 int length = 0;
-                byte[] copybuffer = new byte[e.DataSize];
                 Log.Write("Received buffer size: " + e.DataSize, Log.LogType.Debug);
-                // The new array is replaced by the event's own array; bytes are not copied here.
-                copybuffer = e.ReceivedData;
                 // Bytes go into the ring buffer, so a message split over several reads is joined
                 // before decoding.
-                ringbuffer.Insert(copybuffer);
+                ringbuffer.Insert(e.ReceivedData);
 
                 Log.Write("Searching for messages in ringbuffer", Log.LogType.Debug);
                 // The loop drains every complete message, since one read can hold several replies.

@@ -331,7 +331,6 @@ namespace RFID.Net
 
 		public NetworkStream GetNetworkStream()
 		{
-			NetworkStream stream = null;
 			if (!Connected)
 			{
 				Log.Write("An InvalidOperationException occurred while calling GetNetworkStream(), socket is not opened yet", Log.LogType.Exception);
@@ -339,9 +338,7 @@ namespace RFID.Net
 			}
 			else
 			{
-				if (stream == null)
-					stream = new NetworkStream(ClientSocket, true);
-				return stream;
+				return new NetworkStream(ClientSocket, true);
 			}
 		}
  
@@ -375,10 +372,8 @@ namespace RFID.Net
 
 		public void BeginSend(byte[] data)
 		{
-			// The new array is replaced at once by the caller's array, so sendbuffer ends up as
-			// the same array as data. Changing data before the write completes changes what is
-			// sent.
-			sendbuffer = new byte[data.Length];
+			// sendbuffer is the caller's array itself, so changing data before the write
+			// completes changes what is sent.
 			sendbuffer = data;
 
 			try
@@ -635,14 +630,12 @@ namespace RFID.Net
 			{
 				if (dispose)
 				{
-					IDisposable id;
-					id = stream_copy;
-					if (id != null)
+					if (stream_copy != null)
 					{
 						// Disposing the stream also closes the socket, because the stream owns it.
 						// The socket is then closed again and both references are cleared so that
 						// Connect will make a new socket.
-						id.Dispose();
+						stream_copy.Dispose();
 						stream_copy = null;
 						ClientSocket.Close();
 						ClientSocket = null; 
