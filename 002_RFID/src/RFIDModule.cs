@@ -388,15 +388,15 @@ namespace RFID
             // as SlaveRequest.
             if (mode == OperationModes.Auto)
             {
-                send = agrident_module.SetConfig(ModuleConstants.Registers.RegisterOperationMode, 0);
+                send = agrident_module.SetConfig(ModuleConstants.Registers.RegisterOperationMode, (byte)ModuleConstants.DeviceOpModes.Master);
             }
             else if (mode == OperationModes.SlaveContinuous)
             {
-                send = agrident_module.SetConfig(ModuleConstants.Registers.RegisterOperationMode, 1);
+                send = agrident_module.SetConfig(ModuleConstants.Registers.RegisterOperationMode, (byte)ModuleConstants.DeviceOpModes.SlaveContinuous);
             }
             else
             {
-                send = agrident_module.SetConfig(ModuleConstants.Registers.RegisterOperationMode, 2);
+                send = agrident_module.SetConfig(ModuleConstants.Registers.RegisterOperationMode, (byte)ModuleConstants.DeviceOpModes.SlaveRequest);
             }
             try
             {

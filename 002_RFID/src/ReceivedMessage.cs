@@ -168,7 +168,7 @@ namespace RFID
             Array.Copy(data, copiedMessage, data.Length);
 
             // Case tag read
-            if (data[3] == 35)
+            if (data[3] == (byte)ModuleConstants.MessageBytes.IDMessage)
             {
 
 
@@ -203,49 +203,49 @@ namespace RFID
                 {
 
                     #region GetConfig
-                    case 41:
+                    case (byte)ModuleConstants.Commands.GetConfig:
                         command = Commands.GetConfig;
                         break;
                     #endregion
 
                     #region GetLastTagID
-                    case 36:
+                    case (byte)ModuleConstants.Commands.GetLastID:
                         command = Commands.GetLastID;
                         break;
                     #endregion
 
                     #region GetSerialNumber
-                    case 10:
+                    case (byte)ModuleConstants.Commands.GetSerialNumber:
                         command = Commands.GetSerialNumber;
                         break;
                     #endregion
 
                     #region GetSingleTagID
-                    case 34:
+                    case (byte)ModuleConstants.Commands.GetSingleID:
                         command = Commands.GetSingleID;
                         break;
                     #endregion
 
                     #region GetVersion
-                    case 9:
+                    case (byte)ModuleConstants.Commands.GetVersion:
                         command = Commands.GetVersion;
                         break;
                     #endregion
 
                     #region Reset
-                    case 24:
+                    case (byte)ModuleConstants.Commands.Reset:
                         command = Commands.Reset;
                         break;
                     #endregion
 
                     #region SaveConfig
-                    case 42:
+                    case (byte)ModuleConstants.Commands.SaveConfig:
                         command = Commands.SaveConfig;
                         break;
                     #endregion
 
                     #region SetConfig
-                    case 40:
+                    case (byte)ModuleConstants.Commands.SetConfig:
                         command = Commands.SetConfig;
                         break;
                     #endregion
@@ -293,8 +293,8 @@ namespace RFID
                     messageData = null;
                 }
 
-                // Assign ack value, if 6 then Ack was transmitted.
-                if (data[3] == 6)
+                // Assign ack value, if ACK then Ack was transmitted.
+                if (data[3] == (byte)ModuleConstants.MessageBytes.ack)
                 {
                     ack = true;
                 }

@@ -178,15 +178,15 @@ namespace RFID.Net
 				IntPtr hLookup = IntPtr.Zero;
 
 				// This buffer holds a WSAQUERYSET structure. Offset 0 is its size (60 bytes),
-				// offset 20 is the namespace (16, the Bluetooth namespace), and the 1024 bytes
+				// offset 20 is the namespace (the Bluetooth namespace), and the 1024 bytes
 				// leave room for the results that WSALookupServiceNext writes back.
 				byte[] querySetBuffer = new byte[1024];
 				BitConverter.GetBytes(60).CopyTo(querySetBuffer, 0);
-				BitConverter.GetBytes(16).CopyTo(querySetBuffer, 20);
+				BitConverter.GetBytes(WS2Dll.NS_BTH).CopyTo(querySetBuffer, 20);
 
-				// Flag 2 is LUP_CONTAINERS, which asks for nearby devices rather than for the
-				// services on one device.
-				err = WS2Dll.WSALookupServiceBegin(querySetBuffer, 2u, out hLookup);
+				// LUP_CONTAINERS asks for nearby devices rather than for the services on one
+				// device.
+				err = WS2Dll.WSALookupServiceBegin(querySetBuffer, WS2Dll.LUP_CONTAINERS, out hLookup);
 				if (err != 0)
 				{
 					int lasterror = Helper.GetLastError();
@@ -199,9 +199,8 @@ namespace RFID.Net
 				{
 					int size = querySetBuffer.Length;
 					Log.Write("inside discover loop", Log.LogType.Debug);
-					// Flag 256 is LUP_RETURN_ADDR. The size is reset on every pass because the
-					// native call changes it.
-					err = WS2Dll.WSALookupServiceNext(hLookup, 256u, ref size, querySetBuffer);
+					// The size is reset on every pass because the native call changes it.
+					err = WS2Dll.WSALookupServiceNext(hLookup, WS2Dll.LUP_RETURN_ADDR, ref size, querySetBuffer);
 					if (err == 0)
 					{
 						// Offset 48 in the returned query set holds a pointer to the CSADDR_INFO
@@ -278,7 +277,7 @@ namespace RFID.Net
 			{
 				if (cleanedUp || clientsocket == null)
 				{
-					ClientSocket = new System.Net.Sockets.Socket(RFID.Net.Client.Bluetooth, SocketType.Stream, ProtocolType.Ggp);
+					ClientSocket = new System.Net.Sockets.Socket(RFID.Net.Client.Bluetooth, SocketType.Stream, RFComm);
 					cleanedUp = false;
 				}
 				Log.Write("Connection state: " + ClientSocket.Connected, Log.LogType.Debug);

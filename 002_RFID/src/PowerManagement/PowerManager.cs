@@ -442,7 +442,7 @@ namespace RFID.PowerManagement
 					// the requirement already held.
 					if (backlightPowerRequirement == IntPtr.Zero)
 						backlightPowerRequirement = CoreDll.SetPowerRequirement("BKL1:", 
-							CEDevicePowerState.D0, 1, null, 0);
+							CEDevicePowerState.D0, (uint)CoreDll.PowerReqFlags.POWER_NAME, null, 0);
 				}
 				else
 				{
@@ -514,7 +514,7 @@ namespace RFID.PowerManagement
 				}
 
 				// Request power notifications...
-				notificationHandle = CoreDll.RequestPowerNotifications(queueHandle, -1);
+				notificationHandle = CoreDll.RequestPowerNotifications(queueHandle, (int)PowerEventType.POWER_NOTIFY_ALL);
 				notificationsEnabled = true;
 			}
 		}
