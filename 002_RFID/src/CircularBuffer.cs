@@ -48,13 +48,12 @@ namespace RFID
         #region Properties
 
         /// <summary>
-        /// size of buffer
+        /// Number of buffered bytes not yet read
         /// </summary>
-        public int pBufferSize
+        public int BufferedBytes
         {
             get
             {
-                // Number of buffered bytes not yet read.
                 return (tail-head);
             }
         }

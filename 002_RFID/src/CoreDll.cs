@@ -31,7 +31,7 @@ namespace RFID
 
         #region P/Invokes
         /*
-         * Here are the list of P/Invokes for the whole class Corll.  
+         * Here are the list of P/Invokes for the whole class CoreDll.  
          */
 
         /*
@@ -54,7 +54,7 @@ namespace RFID
         public static extern uint DevicePowerNotify(string device, uint deviceState, uint flags);
 
         [DllImport("coredll.dll", SetLastError = true)]
-        public static extern uint SetSystemPowerState(IntPtr sState, uint stateFlas, uint options);
+        public static extern uint SetSystemPowerState(IntPtr sState, uint stateFlags, uint options);
 
         [DllImport("coredll.dll", SetLastError = true)]
         public static extern uint GetSystemPowerState(StringBuilder buffer, uint length, out SystemPowerStates flags);

@@ -135,13 +135,13 @@ namespace RFID
         }
 
         /// <summary>
-        /// This property returns the configured capacity of the ring buffer.
+        /// This property returns the number of bytes in the ring buffer not yet read as a message.
         /// </summary>
         public int BufferSize
         {
             get
             {
-                return ringbuffer.pBufferSize;
+                return ringbuffer.BufferedBytes;
             }
         }
 
@@ -755,7 +755,7 @@ namespace RFID
         {          
             try
             {
-                Log.Write("Starting new BeginOpen() thread (" + teller + ")", Log.LogType.Debug);
+                Log.Write("Starting new BeginOpen() thread (" + openAttempt + ")", Log.LogType.Debug);
                 // Old bytes are dropped first so a half message from an earlier link is not joined
                 // to new data.
                 ringbuffer.Clear();                             
@@ -798,14 +798,14 @@ namespace RFID
             string deviceName = null;
             // Starts false so the discovery branch below runs unless a registry connect succeeds.
             connected = false;
-            Log.Write("Calling Open()("+teller+")",Log.LogType.Debug);
+            Log.Write("Calling Open()("+openAttempt+")",Log.LogType.Debug);
             // The counter only numbers the attempts in the log.
-            teller++;
+            openAttempt++;
             try
             {
                 
                 //open connection to pocket pc registry , to find the device
-                if (RegistryHandler.ReadRegisterKey(ref address, ref deviceName))
+                if (RegistryHandler.ReadRegistryKey(ref address, ref deviceName))
                 {
                     // The stored 64-bit address is turned back into the byte form BTAddress
                     // expects.
@@ -1598,6 +1598,6 @@ namespace RFID
         /// <summary>
         /// Only used to number open attempts in the log.
         /// </summary>
-        private int teller = 1;
+        private int openAttempt = 1;
     }
 }

@@ -13,8 +13,8 @@ namespace RFID
         #region Constants for registry and keys
 
         /// <summary>
-        /// Values live under HKEY_LOCAL_MACHINE at registryPath, so WriteRegisterKey and
-        /// ReadRegisterKey must use the same key and value names.
+        /// Values live under HKEY_LOCAL_MACHINE at registryPath, so WriteRegistryKey and
+        /// ReadRegistryKey must use the same key and value names.
         /// </summary>
         const string deviceAddress = "DEV_ADDR";
         const string deviceName = "DEV_NAME";
@@ -28,7 +28,7 @@ namespace RFID
         /// </summary>
         /// <param name="devAddr">Device address of RFID module</param>
         /// <param name="devName">Device name of RFID module</param>
-        public static void WriteRegisterKey(long devAddr, string devName)
+        public static void WriteRegistryKey(long devAddr, string devName)
         {
 
             try
@@ -38,7 +38,7 @@ namespace RFID
                 using (RegistryKey key = Registry.LocalMachine.CreateSubKey(registryPath))
                 {
                     // The long is stored as the registry value type chosen by SetValue for a long,
-                    // and ReadRegisterKey converts it back with Convert.ToInt64.
+                    // and ReadRegistryKey converts it back with Convert.ToInt64.
                     key.SetValue(deviceAddress, devAddr);
                     key.SetValue(deviceName, devName);
                 }
@@ -81,7 +81,7 @@ namespace RFID
         /// <param name="devAddr">Device address in registry</param>
         /// <param name="devName">Device name in registry</param>
         /// <returns>false if neither address nor name is stored</returns>
-        public static bool ReadRegisterKey(ref long devAddr, ref string devName)
+        public static bool ReadRegistryKey(ref long devAddr, ref string devName)
         {
 
             try
@@ -107,7 +107,7 @@ namespace RFID
             }
             catch (ArgumentNullException e)
             {
-                // Unlike WriteRegisterKey, every failure here is wrapped in RFIDException with the
+                // Unlike WriteRegistryKey, every failure here is wrapped in RFIDException with the
                 // full exception text appended.
                 throw new RFIDException("An Argument Null Exception has occurred: " + e);
             }
@@ -145,7 +145,7 @@ namespace RFID
         /// <summary>
         /// Opens the registry key of the device
         /// </summary>
-        public static void DeleteRegisterKey()
+        public static void DeleteRegistryKey()
         {
 
             try

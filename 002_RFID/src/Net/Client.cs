@@ -138,7 +138,7 @@ namespace RFID.Net
 		{
 			try
 			{
-				RegistryHandler.WriteRegisterKey(devAddr, devName);
+				RegistryHandler.WriteRegistryKey(devAddr, devName);
 			}
 			catch (Exception ex)
 			{
@@ -510,14 +510,14 @@ namespace RFID.Net
 		{
 			int localNameSize = 256;
 			byte[] localName = new byte[localNameSize * 2];
-			int pName = 0;
+			int nameLength = 0;
 
-			WS2Dll.BthRemoteNameQuery(address.ToByteArray(), localNameSize, out pName, localName);
+			WS2Dll.BthRemoteNameQuery(address.ToByteArray(), localNameSize, out nameLength, localName);
 
-			// pName counts the UTF-16 characters including the terminating null, which is why one
-			// is subtracted. For example, pName 5 gives 4 characters, which is 8 bytes.
-			if (pName > 0)
-				return Encoding.Unicode.GetString(localName, 0, (pName - 1) * 2);
+			// nameLength counts the UTF-16 characters including the terminating null, which is why
+			// one is subtracted. For example, nameLength 5 gives 4 characters, which is 8 bytes.
+			if (nameLength > 0)
+				return Encoding.Unicode.GetString(localName, 0, (nameLength - 1) * 2);
 
 			else
 				return String.Empty;
