@@ -8,7 +8,7 @@ using Xunit;
 namespace RFID.Tests
 {
     /// <summary>
-    /// The jobs that rest on the handheld itself: its Bluetooth radio, its idle timer and its power events.
+    /// What rests on the handheld itself: its Bluetooth radio, its idle timer and its power events.
     /// </summary>
     public class HandheldTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace RFID.Tests
 {
     /// <summary>
-    /// The jobs that need a link to the reader, played by the test at the other end of a ReaderLink.
+    /// What needs a link to the reader, played by the test at the other end of a ReaderLink.
     /// </summary>
     public class LinkTests
     {
